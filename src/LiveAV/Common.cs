@@ -1,3 +1,4 @@
+using System;
 using System.Windows.Forms;
 
 using System.IO;
@@ -15,9 +16,9 @@ namespace LiveAV
         /// <returns></returns>
         public static bool CheckThreatDefinitions()
         {
-            // Resolved against the process working directory, which depends on how the app was
-            // launched.
-            string threatPath = Directory.GetCurrentDirectory() + "/database";
+            // Resolved against the program's own folder, so it holds however the app was launched
+            // (scheduled task, startup, shortcut).
+            string threatPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "database");
             // All four files must exist, and any missing one fails the check. Only their presence
             // is tested.
             string[] definitions = new string[] { "bytecode.cvd", "daily.cvd", "main.cvd", "safebrowsing.cvd" };

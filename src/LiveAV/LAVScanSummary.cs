@@ -249,16 +249,19 @@ namespace LiveAV
             ivThreats.Items.Clear();
 
             List<Infections> clonedInfectionList = new List<Infections>();
+            foreach (Infections I in InfectionList)
+            {
+                clonedInfectionList.Add(new Infections { FilePath = I.FilePath, VirusName = I.VirusName, InfectionType = GetInfectionType(I.VirusName), CleanupStatus = I.CleanupStatus });
+            }
 
             cManager.AddScanReport(clonedInfectionList);
-            CleanedupCount = InfectionList.Count;
             if (callingForm != null)
                 callingForm.SetInfectionCounts(InfectionList.Count, CleanedupCount);
             // The restart prompt appears only when at least one file was scheduled for deletion on
             // reboot.
             if (RestartPrompt == true)
             {
-                if (Common.ShowNotification("Your computer needs to be restarted to complete the cleanup. Do you want to restart your machine now?") == DialogResult.Yes)
+                if (Common.ShowNotification("Your computer needs to be restarted to complete the cleanup. Do you want to restart your machine now?", "Restart", MessageBoxButtons.YesNo) == DialogResult.Yes)
                 {
                     NativeMethods.ExitWindowsEx(2, 0);//Reboot
                 }
