@@ -59,6 +59,8 @@ namespace LiveAV
             // 
             // LAVScanner
             // 
+            this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
+            this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
             this.ClientSize = new System.Drawing.Size(650, 424);
             this.Controls.Add(this.lblFolder);
             this.Controls.Add(this.txtFolder);
