@@ -19,7 +19,7 @@ namespace LiveAV
     {
         private IContainer components;
         private Label lblDetailsTitle;
-        private ListView ivThreats;
+        private ListView lvThreats;
         private ColumnHeader columnHeader1;
         private ColumnHeader columnHeader2;
         private Button btnFixNow;
@@ -43,7 +43,7 @@ namespace LiveAV
         {
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(LAVScanSummary));
             this.lblDetailsTitle = new System.Windows.Forms.Label();
-            this.ivThreats = new System.Windows.Forms.ListView();
+            this.lvThreats = new System.Windows.Forms.ListView();
             this.columnHeader1 = new System.Windows.Forms.ColumnHeader();
             this.columnHeader2 = new System.Windows.Forms.ColumnHeader();
             this.btnFixNow = new System.Windows.Forms.Button();
@@ -61,22 +61,22 @@ namespace LiveAV
             this.lblDetailsTitle.Text = "Scan Summary";
             this.lblDetailsTitle.TextAlign = System.Drawing.ContentAlignment.MiddleCenter;
             // 
-            // ivThreats
+            // lvThreats
             // 
-            this.ivThreats.BorderStyle = System.Windows.Forms.BorderStyle.None;
-            this.ivThreats.Columns.AddRange(new System.Windows.Forms.ColumnHeader[] {
+            this.lvThreats.BorderStyle = System.Windows.Forms.BorderStyle.None;
+            this.lvThreats.Columns.AddRange(new System.Windows.Forms.ColumnHeader[] {
             this.columnHeader1,
             this.columnHeader2});
-            this.ivThreats.Font = new System.Drawing.Font("Microsoft Sans Serif", 9F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
-            this.ivThreats.FullRowSelect = true;
-            this.ivThreats.HeaderStyle = System.Windows.Forms.ColumnHeaderStyle.Nonclickable;
-            this.ivThreats.Location = new System.Drawing.Point(47, 87);
-            this.ivThreats.MultiSelect = false;
-            this.ivThreats.Name = "ivThreats";
-            this.ivThreats.Size = new System.Drawing.Size(559, 249);
-            this.ivThreats.TabIndex = 37;
-            this.ivThreats.UseCompatibleStateImageBehavior = false;
-            this.ivThreats.View = System.Windows.Forms.View.Details;
+            this.lvThreats.Font = new System.Drawing.Font("Microsoft Sans Serif", 9F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
+            this.lvThreats.FullRowSelect = true;
+            this.lvThreats.HeaderStyle = System.Windows.Forms.ColumnHeaderStyle.Nonclickable;
+            this.lvThreats.Location = new System.Drawing.Point(47, 87);
+            this.lvThreats.MultiSelect = false;
+            this.lvThreats.Name = "lvThreats";
+            this.lvThreats.Size = new System.Drawing.Size(559, 249);
+            this.lvThreats.TabIndex = 37;
+            this.lvThreats.UseCompatibleStateImageBehavior = false;
+            this.lvThreats.View = System.Windows.Forms.View.Details;
             // 
             // columnHeader1
             // 
@@ -124,7 +124,7 @@ namespace LiveAV
             this.BorderStyle = System.Windows.Forms.BorderStyle.FixedSingle;
             this.Controls.Add(this.btnCancel);
             this.Controls.Add(this.btnFixNow);
-            this.Controls.Add(this.ivThreats);
+            this.Controls.Add(this.lvThreats);
             this.Controls.Add(this.lblDetailsTitle);
             this.Name = "LAVScanSummary";
             this.Size = new System.Drawing.Size(650, 424);
@@ -147,13 +147,13 @@ namespace LiveAV
             // click handler never runs on a null list.
             if (InfectionList != null && InfectionList.Count > 0)
             {
-                ivThreats.FullRowSelect = true;
-                ListViewExtender extender = new ListViewExtender(ivThreats);
+                lvThreats.FullRowSelect = true;
+                ListViewExtender extender = new ListViewExtender(lvThreats);
 
                 foreach (Infections infection in InfectionList)
                 {
-                    ListViewItem fList = ivThreats.Items.Add(infection.VirusName);
-                    fList.SubItems.Add(infection.FilePath);
+                    ListViewItem threatItem = lvThreats.Items.Add(infection.VirusName);
+                    threatItem.SubItems.Add(infection.FilePath);
                 }
 
                 RegistrationStatus status = RegistrationManager.CheckRegistrationStatus();
@@ -213,17 +213,17 @@ namespace LiveAV
             bool RestartPrompt = false;
             int CleanedupCount = 0;
             ConfigurationManager cManager = new ConfigurationManager();
-            foreach (Infections I in InfectionList)
+            foreach (Infections infection in InfectionList)
             {
                 // Entries with no real file carry the path "n/a" in any case. They are skipped and
                 // not counted.
-                if (I.FilePath.ToLower() == "n/a")
+                if (infection.FilePath.ToLower() == "n/a")
                     continue;
 
                 try
                 {
-                    File.Delete(I.FilePath);
-                    I.CleanupStatus = "Removed";
+                    File.Delete(infection.FilePath);
+                    infection.CleanupStatus = "Removed";
                     CleanedupCount += 1;
                 }
                 catch (Exception)
@@ -231,27 +231,27 @@ namespace LiveAV
                     bool MofStatus;
                     // A null target with DelayUntilReboot asks Windows to delete the file at the
                     // next restart. This is the fallback for files that are locked or in use.
-                    MofStatus = NativeMethods.MoveFileEx(I.FilePath, null, MoveFileFlags.DelayUntilReboot);
+                    MofStatus = NativeMethods.MoveFileEx(infection.FilePath, null, MoveFileFlags.DelayUntilReboot);
                     if (MofStatus == false)
                     {
-                        I.CleanupStatus = "Error Removing Infection";
+                        infection.CleanupStatus = "Error Removing Infection";
                         // The file stays on disk and its path goes on the system exclusion list.
-                        cManager.AddToSystemExclusionList(I.FilePath, EXCLUSION_ITEM_TYPE.FILE);
+                        cManager.AddToSystemExclusionList(infection.FilePath, EXCLUSION_ITEM_TYPE.FILE);
                     }
                     else
                     {
-                        I.CleanupStatus = "Delete on Re-boot";
+                        infection.CleanupStatus = "Delete on Re-boot";
                         RestartPrompt = true;
                         CleanedupCount += 1;
                     }
                 }
             }
-            ivThreats.Items.Clear();
+            lvThreats.Items.Clear();
 
             List<Infections> clonedInfectionList = new List<Infections>();
-            foreach (Infections I in InfectionList)
+            foreach (Infections infection in InfectionList)
             {
-                clonedInfectionList.Add(new Infections { FilePath = I.FilePath, VirusName = I.VirusName, InfectionType = GetInfectionType(I.VirusName), CleanupStatus = I.CleanupStatus });
+                clonedInfectionList.Add(new Infections { FilePath = infection.FilePath, VirusName = infection.VirusName, InfectionType = GetInfectionType(infection.VirusName), CleanupStatus = infection.CleanupStatus });
             }
 
             cManager.AddScanReport(clonedInfectionList);
