@@ -228,11 +228,9 @@ namespace LiveAV
                 }
                 catch (Exception)
                 {
-                    bool MofStatus;
                     // A null target with DelayUntilReboot asks Windows to delete the file at the
                     // next restart. This is the fallback for files that are locked or in use.
-                    MofStatus = NativeMethods.MoveFileEx(infection.FilePath, null, MoveFileFlags.DelayUntilReboot);
-                    if (MofStatus == false)
+                    if (!NativeMethods.MoveFileEx(infection.FilePath, null, MoveFileFlags.DelayUntilReboot))
                     {
                         infection.CleanupStatus = "Error Removing Infection";
                         // The file stays on disk and its path goes on the system exclusion list.
