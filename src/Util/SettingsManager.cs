@@ -86,7 +86,7 @@ namespace Util
                     td.RegistrationInfo.Description = "Schedule Live Antivirus for Auto Run";
 
                     // Add a action
-                    td.Actions.Add(new ExecAction(Application.ExecutablePath.ToString(), "AUTORUN=1", null));
+                    td.Actions.Add(new ExecAction(Application.ExecutablePath, "AUTORUN=1", null));
 
                     // Weekly and biweekly both fire on Mondays. Monthly keeps MonthlyTrigger's
                     // default days and months.
@@ -182,7 +182,7 @@ namespace Util
                 RegistryManager autoLoadReg = new RegistryManager();
                 autoLoadReg.BaseRegistryKey = Registry.CurrentUser;
                 autoLoadReg.SubKey = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Run";
-                if (!autoLoadReg.Write(Application.ProductName.ToUpper(), Application.ExecutablePath.ToString()))
+                if (!autoLoadReg.Write(Application.ProductName.ToUpper(), Application.ExecutablePath))
                 {
                     return false;
                 }
